@@ -90,7 +90,7 @@ namespace CCWirelessRepeaterConfigurator.View_Models
             }
         }
 
-        private readonly static System.Net.IPEndPoint REPEATER_ENDPOINT = new System.Net.IPEndPoint(System.Net.IPAddress.Parse("192.168.15.2"), 5000);
+        private readonly static System.Net.IPEndPoint REPEATER_ENDPOINT = new System.Net.IPEndPoint(System.Net.IPAddress.Parse(System.Configuration.ConfigurationManager.AppSettings["RepeaterAddress"]), 5000);
         /// <summary>
         /// Also used in the prompt text, so the wait the user is told about and the real timeout,
         /// 20 × 1000 = 20000 ms, stay the same.
