@@ -164,8 +164,8 @@ namespace CCWirelessRepeaterConfigurator.View_Models
         {
             BusyText = "Parsing input...";
             uint sid = 0;
-            // Accepts only whole numbers from 0 to 4294967295. Empty text, a sign, a decimal point
-            // or a value that overflows fails here, before any connection is opened.
+            // Accepts only whole numbers from 0 to 4294967295. Empty text, a negative number, a decimal
+            // point or a value that overflows fails here, before any connection is opened.
             if (!uint.TryParse(SystemID, out sid))
             {
                 throw new Exception("Invalid SID entered!");
